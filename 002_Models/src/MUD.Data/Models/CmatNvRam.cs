@@ -1,0 +1,8 @@
+#nullable enable
+
+
+namespace MUD.Data.Models;
+
+public class CmatNvRam : Cmat
+{
+}

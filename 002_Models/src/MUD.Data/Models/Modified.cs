@@ -1,0 +1,10 @@
+#nullable enable
+
+using System;
+
+namespace MUD.Data.Models;
+
+public class Modified
+{
+    public DateTime LastModified { get; set; }
+}

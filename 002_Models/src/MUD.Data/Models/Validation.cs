@@ -1,0 +1,16 @@
+#nullable enable
+
+
+namespace MUD.Data.Models;
+
+public enum ValidationState
+{
+    Valid,
+    Invalid,
+    Error
+}
+
+public abstract class Validation
+{
+    public bool Valid { get; set; }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace MUDLibrary.GraphQL
+{
+    public class GraphQLQueryOffsetResponse<T>
+    {
+        public List<T> Items { get; set; }
+        public int TotalCount { get; set; }
+    }
+}
