@@ -1,0 +1,61 @@
+using GraphQL.Client.Http;
+using GraphQL.Client.Serializer.Newtonsoft;
+using MUDLibrary;
+using MUDLibrary.GraphQL;
+using Newtonsoft.Json;
+using System;
+using System.Configuration;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace IpcOsRestoreToolCreator.Tests
+{
+    public class MUDDataAccessTests
+    {
+        [Fact]
+        public async Task LookupSerialMapsTheRecord()
+        {
+            var entry = await new MUDDataAccess().LookupSerial("IPC-100231", null);
+
+            Assert.Equal("IPC-100231", entry.SN);
+            Assert.Equal("OK-778812", entry.Orderkey);
+            Assert.Equal("Plant 2", entry.Location);
+            Assert.Equal(new DateTime(2024, 5, 17, 9, 41, 0), entry.date);
+            Assert.Equal("CX5140", entry.CMAT);
+            Assert.Equal("CPU-E3950", entry.CMAT_CPU);
+            Assert.Equal("Embedded PC CX5140", entry.Article_Description);
+            Assert.Equal("CX-5140-0125", entry.Article);
+            Assert.Equal("OS-W10-LTSC21-EN", entry.CMAT_OS);
+            Assert.Equal("Windows 10 IoT Enterprise LTSC 2021", entry.OS_Description);
+        }
+
+        [Fact]
+        public async Task OsDescriptionIsTheDetailsOwnWithoutABase()
+        {
+            var entry = await new MUDDataAccess().LookupSerial("IPC-200877", null);
+
+            Assert.Equal("Windows 11 IoT Enterprise LTSC 2024", entry.OS_Description);
+        }
+
+        [Fact]
+        public async Task UnknownSerialGivesNull()
+        {
+            Assert.Null(await new MUDDataAccess().LookupSerial("IPC-000000", null));
+        }
+
+        [Fact]
+        public async Task WrongCredentialsFail()
+        {
+            var client = new GraphQLHttpClient(ConfigurationManager.AppSettings["GraphQLUrl"], new NewtonsoftJsonSerializer(new JsonSerializerSettings()));
+            var request = new GraphQLHttpRequestWithHeadersSupport
+            {
+                Query = "{ Single: mfg(sn: \"IPC-100231\") { sn } }",
+                Authentication = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(new byte[] { 0x78, 0x3a, 0x79 }))
+            };
+
+            await Assert.ThrowsAsync<HttpRequestException>(() => client.SendQueryAsync<GraphQLQueryResponse<object>>(request));
+        }
+    }
+}
