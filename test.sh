@@ -25,4 +25,5 @@ dotnet stubs/MudServer/bin/Debug/net10.0/MudServer.dll --urls http://localhost:5
 pids+=($!)
 wait_for_port 5080
 
+export PATH="$PWD/stubs:$PATH"
 dotnet test IpcOsRestoreToolCreator.sln --no-build
