@@ -1,12 +1,7 @@
-using GraphQL.Client.Http;
-using GraphQL.Client.Serializer.Newtonsoft;
 using MUDLibrary;
-using MUDLibrary.GraphQL;
-using Newtonsoft.Json;
 using System;
 using System.Configuration;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -48,14 +43,23 @@ namespace IpcOsRestoreToolCreator.Tests
         [Fact]
         public async Task WrongCredentialsFail()
         {
-            var client = new GraphQLHttpClient(ConfigurationManager.AppSettings["GraphQLUrl"], new NewtonsoftJsonSerializer(new JsonSerializerSettings()));
-            var request = new GraphQLHttpRequestWithHeadersSupport
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var password = config.AppSettings.Settings["GraphQLPassword"];
+            var rightPassword = password.Value;
+            try
             {
-                Query = "{ Single: mfg(sn: \"IPC-100231\") { sn } }",
-                Authentication = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(new byte[] { 0x78, 0x3a, 0x79 }))
-            };
+                password.Value = "wrong";
+                config.Save();
+                ConfigurationManager.RefreshSection("appSettings");
 
-            await Assert.ThrowsAsync<HttpRequestException>(() => client.SendQueryAsync<GraphQLQueryResponse<object>>(request));
+                await Assert.ThrowsAsync<HttpRequestException>(() => new MUDDataAccess().LookupSerial("IPC-100231", null));
+            }
+            finally
+            {
+                password.Value = rightPassword;
+                config.Save();
+                ConfigurationManager.RefreshSection("appSettings");
+            }
         }
     }
 }
