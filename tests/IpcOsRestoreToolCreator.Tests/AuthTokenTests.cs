@@ -22,5 +22,22 @@ namespace IpcOsRestoreToolCreator.Tests
 
             Assert.False(File.Exists(token.PpkFullPath));
         }
+
+        [Fact]
+        public void CleanupLeavesTheKeyFileATokenWasLoadedFrom()
+        {
+            var keyFile = Path.GetRandomFileName() + ".ppk";
+            File.WriteAllText(keyFile, "PuTTY-User-Key-File-3: ssh-ed25519");
+            try
+            {
+                new AuthToken(keyFile).CleanupAuthToken();
+
+                Assert.True(File.Exists(keyFile));
+            }
+            finally
+            {
+                File.Delete(keyFile);
+            }
+        }
     }
 }

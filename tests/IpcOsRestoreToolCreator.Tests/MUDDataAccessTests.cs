@@ -35,6 +35,16 @@ namespace IpcOsRestoreToolCreator.Tests
         }
 
         [Fact]
+        public async Task ARecordWithoutItsArticleOrDetailsLeavesThemEmpty()
+        {
+            var unlinked = await new MUDDataAccess().LookupSerial("IPC-400002", null);
+            var undetailed = await new MUDDataAccess().LookupSerial("IPC-500120", null);
+
+            Assert.Equal(("CX2030", null, null, null, null), (unlinked.CMAT, unlinked.Article_Description, unlinked.CMAT_CPU, unlinked.CMAT_OS, unlinked.OS_Description));
+            Assert.Equal(("Ultra-compact Industrial PC C6015", null, null, null), (undetailed.Article_Description, undetailed.CMAT_CPU, undetailed.CMAT_OS, undetailed.OS_Description));
+        }
+
+        [Fact]
         public async Task UnknownSerialGivesNull()
         {
             Assert.Null(await new MUDDataAccess().LookupSerial("IPC-000000", null));

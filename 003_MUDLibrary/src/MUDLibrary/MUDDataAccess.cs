@@ -76,8 +76,8 @@ namespace MUDLibrary
             {
                 var mfg = response.Data.Single;
                     
-                var cpuDetail = mfg.IpcLogStep.CmatCpuConfiguration.Details.FirstOrDefault();
-                var osDetail = mfg.IpcLogStep.CmatOsConfiguration.Details.FirstOrDefault();
+                var cpuDetail = mfg.IpcLogStep?.CmatCpuConfiguration?.Details?.FirstOrDefault();
+                var osDetail = mfg.IpcLogStep?.CmatOsConfiguration?.Details?.FirstOrDefault();
                     
 
                 return new MUDSerialEntryModel
@@ -87,11 +87,11 @@ namespace MUDLibrary
                     Location = mfg.Location,
                     date = mfg.Date,
                     CMAT = mfg.CmatId,
-                    CMAT_CPU = cpuDetail.DetailId,
-                    Article_Description = mfg.Cmat.Description,
+                    CMAT_CPU = cpuDetail?.DetailId,
+                    Article_Description = mfg.Cmat?.Description,
                     Article = mfg.Article,
-                    CMAT_OS = osDetail.DetailId,
-                    OS_Description = osDetail.Detail.Base?.Description ?? osDetail.Detail.Description
+                    CMAT_OS = osDetail?.DetailId,
+                    OS_Description = osDetail?.Detail?.Base?.Description ?? osDetail?.Detail?.Description
                 };
             }
         }

@@ -30,7 +30,13 @@ namespace MUDLibrary
         public AuthToken() { }
         ~AuthToken()
         {
-            CleanupAuthToken();
+            try
+            {
+                CleanupAuthToken();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public AuthToken(string ppkFileName)
@@ -63,6 +69,11 @@ namespace MUDLibrary
 
         public void CleanupAuthToken()
         {
+            if (TempPath == null)
+            {
+                return;
+            }
+
             try
             {
                 File.Delete(PpkFullPath);
