@@ -52,6 +52,24 @@ namespace IpcOsRestoreToolCreator.Tests
         }
 
         [Fact]
+        public async Task PopulateFailsWhenTheDriveIsFullOrAnArchiveIsCutShort()
+        {
+            var files = DownloadedFiles();
+            var fullData = Folder("full-data");
+            var fullBoot = Folder("full-boot");
+            File.CreateSymbolicLink(Path.Combine(Folder("full-data/Restoretool"), "Settings.ini"), "/dev/full");
+            File.CreateSymbolicLink(Path.Combine(Folder("full-boot/sources"), "restore.txt"), "/dev/full");
+
+            Assert.False(await USBLogic.PopulateUsbDriveTask(files, Folder("boot"), fullData, new Progress<string>(), new Progress<int>()));
+            Assert.False(await USBLogic.PopulateUsbDriveTask(files, fullBoot, Folder("data"), new Progress<string>(), new Progress<int>()));
+
+            var archive = files.GetLocalDownloadPathForFile(files.FilesToDownload[0]);
+            File.WriteAllBytes(archive, File.ReadAllBytes(archive)[..100]);
+
+            Assert.False(await USBLogic.PopulateUsbDriveTask(files, Folder("boot"), Folder("data"), new Progress<string>(), new Progress<int>()));
+        }
+
+        [Fact]
         public async Task FormatRunsDiskpartOnTheSelectedDisk()
         {
             var drive = new UsbDrive(new DriveInfo(_root)) { DriveIndex = 7 };

@@ -306,6 +306,7 @@ namespace UploadDownloadLibrary
                 var fileName = file.FileName;
                 var dest = win10RestorePartition;
                 var path = filesToDownload.GetLocalDownloadPathForFile(file);
+                var copied = true;
                 if (!File.Exists(path))
                 {
                     ProgressObject.Report($"File is missing: {path}");
@@ -323,21 +324,21 @@ namespace UploadDownloadLibrary
                 if (file.Is7zFile())
                 {
                     ProgressObject.Report($"{DateTime.Now} Extracting {fileName} to {dest}");
-                    ExtractCompressedFileToDest(path, dest);
+                    copied = ExtractCompressedFileToDest(path, dest);
                 }
                 else if (file.IsImageFile())
                 {
                     var outFileDir = file.GetImageDirectory();
                     string outFilePath = Path.Combine(dest, "Restoretool", outFileDir);
                     ProgressObject.Report($"{DateTime.Now} Copying Image file {fileName} to {outFilePath}");
-                    CopyFileToUsbDrive(path, outFilePath);
+                    copied = CopyFileToUsbDrive(path, outFilePath);
                 }
                 else if (file.IsIniFile())
                 {
                     var subDir = "Restoretool";
                     string outFilePath = Path.Combine(dest, subDir);
                     ProgressObject.Report($"{DateTime.Now} Copying Ini file {fileName} to {outFilePath}");
-                    CopyFileToUsbDrive(path, outFilePath);
+                    copied = CopyFileToUsbDrive(path, outFilePath);
                 }
                 else if (file.IsMd5File())
                 {
@@ -347,7 +348,13 @@ namespace UploadDownloadLibrary
                 {
                     Log.Warning("WARNING: Undefined behavior! Copying {FileName} to {dest}", fileName, dest);
                     ProgressObject.Report($"{DateTime.Now} WARNING! copying unrecognized file {fileName} to {dest}");
-                    CopyFileToUsbDrive(path, dest);
+                    copied = CopyFileToUsbDrive(path, dest);
+                }
+
+                if (!copied)
+                {
+                    ProgressObject.Report($"{DateTime.Now} Populating USB drive failed.");
+                    return false;
                 }
             }
 
@@ -411,13 +418,14 @@ namespace UploadDownloadLibrary
         /// </summary>
         /// <param name="compressedFile">Source compressed file, full path.</param>
         /// <param name="destDir">Destination directory for compressed file contents.</param>
-        private static void ExtractCompressedFileToDest(string compressedFile, string destDir)
+        /// <returns>True if extracted, False for error.</returns>
+        private static bool ExtractCompressedFileToDest(string compressedFile, string destDir)
         {
-            using (Stream stream = File.OpenRead(compressedFile))
+            try
             {
-                using (var reader = ArchiveFactory.Open(stream))
+                using (Stream stream = File.OpenRead(compressedFile))
                 {
-                    try
+                    using (var reader = ArchiveFactory.Open(stream))
                     {
                         long totalA = reader.Entries.Count();
                         long processedA = 0;
@@ -450,11 +458,14 @@ namespace UploadDownloadLibrary
 
                         ProgressPercentObject.Report(100);
                     }
-                    catch (Exception e)
-                    {
-                        ProgressObject.Report("File extraction Failed: '" + e.Message + "' while extracting file '" + compressedFile + "' to '" + destDir + "'.");
-                    }
                 }
+
+                return true;
+            }
+            catch (Exception e)
+            {
+                ProgressObject.Report("File extraction Failed: '" + e.Message + "' while extracting file '" + compressedFile + "' to '" + destDir + "'.");
+                return false;
             }
         }
     }
