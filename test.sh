@@ -37,6 +37,8 @@ wait_for_port 5080
 user=$(id -un)
 mkdir "$run/refused"
 ssh-keygen -q -t ed25519 -N '' -f "$run/host_key"
+sed -i "s|\(key=\"SftpHostKeyFingerprint\" value=\"\)[^\"]*|\1$(ssh-keygen -lf "$run/host_key.pub" | cut -d' ' -f2)|" \
+  tests/IpcOsRestoreToolCreator.Tests/bin/Debug/net10.0/testhost.dll.config
 for keys in "$run" "$run/refused"; do
   ssh-keygen -q -t ed25519 -N '' -f "$keys/client"
   puttygen "$keys/client" -O private -o "$keys/$user.ppk"

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace IpcOsRestoreToolCreator.Tests
 {
+    [Collection(nameof(AppSettings))]
     public class DownloadDataAccessTests
     {
         private readonly string _remote = Directory.CreateTempSubdirectory().FullName;
@@ -68,12 +69,14 @@ namespace IpcOsRestoreToolCreator.Tests
         }
 
         [Fact]
-        public async Task ARefusedKeyFails()
+        public async Task ARefusedKeyOrAnUnknownHostKeyFails()
         {
             var files = RemoteFiles(("Settings.ini", "[Restore]"u8.ToArray()));
             var token = Key("refused");
 
             Assert.False(await new DownloadDataAccess(_reports).DownloadFiles(files, token));
+            await AppSettings.With("SftpHostKeyFingerprint", "SHA256:unknown",
+                async () => Assert.False(await new DownloadDataAccess(_reports).DownloadFiles(files, Key(""))));
 
             Assert.False(File.Exists(token.PpkFullPath));
             Assert.False(File.Exists(Path.Combine(_local, "Settings.ini")));

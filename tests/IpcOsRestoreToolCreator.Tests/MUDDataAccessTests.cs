@@ -1,12 +1,12 @@
 using MUDLibrary;
 using System;
-using System.Configuration;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
 
 namespace IpcOsRestoreToolCreator.Tests
 {
+    [Collection(nameof(AppSettings))]
     public class MUDDataAccessTests
     {
         [Fact]
@@ -53,23 +53,8 @@ namespace IpcOsRestoreToolCreator.Tests
         [Fact]
         public async Task WrongCredentialsFail()
         {
-            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            var password = config.AppSettings.Settings["GraphQLPassword"];
-            var rightPassword = password.Value;
-            try
-            {
-                password.Value = "wrong";
-                config.Save();
-                ConfigurationManager.RefreshSection("appSettings");
-
-                await Assert.ThrowsAsync<HttpRequestException>(() => new MUDDataAccess().LookupSerial("IPC-100231", null));
-            }
-            finally
-            {
-                password.Value = rightPassword;
-                config.Save();
-                ConfigurationManager.RefreshSection("appSettings");
-            }
+            await AppSettings.With("GraphQLPassword", "wrong",
+                () => Assert.ThrowsAsync<HttpRequestException>(() => new MUDDataAccess().LookupSerial("IPC-100231", null)));
         }
     }
 }

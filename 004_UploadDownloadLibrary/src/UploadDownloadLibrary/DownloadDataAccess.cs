@@ -44,6 +44,8 @@ namespace UploadDownloadLibrary
                         token.UserName,
                         keyFile))
                     {
+                        client.HostKeyReceived += (sender, e) =>
+                            e.CanTrust = "SHA256:" + e.FingerPrintSHA256 == ConfigurationManager.AppSettings["SftpHostKeyFingerprint"];
                         client.Connect();
                         Download(client, fileLocations);
                     }
