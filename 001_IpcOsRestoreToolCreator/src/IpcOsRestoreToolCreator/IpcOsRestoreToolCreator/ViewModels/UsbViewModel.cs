@@ -754,7 +754,6 @@ namespace IpcOsRestoreToolCreator.ViewModels
 				List<UsbDrive> updatedDrives = USBLogic.FindUsbPhysicalDrives();
 
 				ListofUsbDrives = new BindableCollection<UsbDrive>(updatedDrives);
-				TaskInProgress = false;
 
 				SelectedUsbDrive = null;
 				foreach (var usbDrive in updatedDrives)
@@ -781,6 +780,10 @@ namespace IpcOsRestoreToolCreator.ViewModels
 				var message = "RefreshUsbDrives threw an error";
 				UpdateStatusStrings("ERROR: " + message + ": '" + e.Message + "'");
 				MessageBox.Show(message + ": " + e.Message);
+			}
+			finally
+			{
+				TaskInProgress = false;
 			}
 		}
 
