@@ -157,11 +157,7 @@ namespace UploadDownloadLibrary
         public static async Task<int> FormatPartitionTask(string tempPath, UsbDrive usbDrive, IProgress<string> progress)
         {
             ProgressObject = progress;
-            return await Task.Run(() =>
-            {
-                var result = FormatPartition(tempPath, usbDrive);
-                return result;
-            });
+            return await Task.Run(() => FormatPartition(tempPath, usbDrive));
         }
 
         /// <summary>
@@ -237,7 +233,6 @@ namespace UploadDownloadLibrary
         /// <returns>Stdout from diskpart utility containing progress/result information.</returns>
         private static string ExecuteDiskpartCommand(string DiskpartScript, ref int ExitCode)
         {
-            Process p = new Process();
             var si = new ProcessStartInfo(
                                 "diskpart.exe",
                                 "/s \"" + DiskpartScript + "\"")
@@ -248,8 +243,7 @@ namespace UploadDownloadLibrary
                 RedirectStandardOutput = true,
             };
 
-            p.StartInfo = si;
-            p = Process.Start(p.StartInfo);
+            var p = Process.Start(si);
             string returnStr = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             ExitCode = p.ExitCode;
@@ -271,11 +265,7 @@ namespace UploadDownloadLibrary
         {
             ProgressObject = progressString;
             ProgressPercentObject = progressPercent;
-            return await Task.Run(() =>
-            {
-                var result = PopulateUsbDrive(filesToDownload, bootDriveLetter, dataDriveLetter);
-                return result;
-            });
+            return await Task.Run(() => PopulateUsbDrive(filesToDownload, bootDriveLetter, dataDriveLetter));
         }
 
         /// <summary>
@@ -287,10 +277,7 @@ namespace UploadDownloadLibrary
         /// <returns>True for success, false for file missing or copy failed.</returns>
         private static bool PopulateUsbDrive(FileLocations filesToDownload, string bootDriveLetter, string dataDriveLetter)
         {
-            string win10BootPartition = bootDriveLetter;
-            string win10RestorePartition = dataDriveLetter;
-
-            Log.Information("Populate USB Drive: Boot:{bootPartition}, Data:{restorePartition}", win10BootPartition, win10RestorePartition);
+            Log.Information("Populate USB Drive: Boot:{bootPartition}, Data:{restorePartition}", bootDriveLetter, dataDriveLetter);
 
             if (filesToDownload == null ||
                 filesToDownload.FilesToDownload == null ||
@@ -304,7 +291,7 @@ namespace UploadDownloadLibrary
             foreach (var file in filesToDownload.FilesToDownload)
             {
                 var fileName = file.FileName;
-                var dest = win10RestorePartition;
+                var dest = dataDriveLetter;
                 var path = filesToDownload.GetLocalDownloadPathForFile(file);
                 var copied = true;
                 if (!File.Exists(path))
@@ -318,7 +305,7 @@ namespace UploadDownloadLibrary
                 if (fileName.Contains("WinPE_"))
                 {
                     // Winpe goes on boot partition
-                    dest = win10BootPartition;
+                    dest = bootDriveLetter;
                 }
 
                 if (file.Is7zFile())
@@ -335,8 +322,7 @@ namespace UploadDownloadLibrary
                 }
                 else if (file.IsIniFile())
                 {
-                    var subDir = "Restoretool";
-                    string outFilePath = Path.Combine(dest, subDir);
+                    string outFilePath = Path.Combine(dest, "Restoretool");
                     ProgressObject.Report($"{DateTime.Now} Copying Ini file {fileName} to {outFilePath}");
                     copied = CopyFileToUsbDrive(path, outFilePath);
                 }
@@ -389,9 +375,8 @@ namespace UploadDownloadLibrary
         public static bool CopyFileToUsbDrive(string srcFile, string destDir)
         {
             bool result = true;
-            var sourcePath = srcFile;
 
-            string filename = Path.GetFileName(sourcePath);
+            string filename = Path.GetFileName(srcFile);
 
             var destPath = Path.Combine(destDir, filename);
 
@@ -401,7 +386,7 @@ namespace UploadDownloadLibrary
 
                 var dll = new DllCopyFileEX();
 
-                dll.XCopy(sourcePath, destPath, ProgressPercentObject);
+                dll.XCopy(srcFile, destPath, ProgressPercentObject);
             }
             catch (Exception ex)
             {
@@ -425,19 +410,19 @@ namespace UploadDownloadLibrary
             {
                 using (Stream stream = File.OpenRead(compressedFile))
                 {
-                    using (var reader = ArchiveFactory.Open(stream))
+                    using (var archive = ArchiveFactory.Open(stream))
                     {
-                        long totalA = reader.Entries.Count();
-                        long processedA = 0;
+                        long totalEntries = archive.Entries.Count();
+                        long processedEntries = 0;
                         int lastPctDone = 0;
                         DateTime logtime = DateTime.Now;
 
-                        foreach (var entry in reader.Entries)
+                        foreach (var entry in archive.Entries)
                         {
-                            processedA++;
+                            processedEntries++;
                             if (logtime <= DateTime.Now)
                             {
-                                int pctDone = (int)((processedA * 100) / totalA);
+                                int pctDone = (int)((processedEntries * 100) / totalEntries);
                                 if (lastPctDone != pctDone)
                                 {
                                     logtime = DateTime.Now.AddSeconds(1);
