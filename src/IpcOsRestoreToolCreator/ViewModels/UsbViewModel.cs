@@ -307,8 +307,8 @@ namespace IpcOsRestoreToolCreator.ViewModels
 
 			UpdateStatusStrings("Finished Downloading files", DateTime.Now);
 
-			var success2 = await VerifyDownloadedMd5Checksums();
-			if (success2 == true)
+			var checksumsVerified = await VerifyDownloadedMd5Checksums();
+			if (checksumsVerified == true)
 			{
 				DownloadConfirmed = true;
 
@@ -320,7 +320,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 
 			theButton.Content = oldContent;
 
-			return success2;
+			return checksumsVerified;
 		}
 
 		private async Task<bool> VerifyDownloadedMd5Checksums()
@@ -373,7 +373,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 
 			try
 			{
-				var checksumFilePaths = (Directory.GetFiles(bootDriveLetter ?? "", "*.md5"));
+				var checksumFilePaths = Directory.GetFiles(bootDriveLetter ?? "", "*.md5");
 
 				var RestoreToolChecksumFiles = Directory.GetFiles((dataDriveLetter + "RestoreTool\\"), "*.md5", SearchOption.AllDirectories);
 
@@ -385,10 +385,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 					var percent = fileNum++ * 100 / checksumFileCount;
 					ReportProgressPercent(null, percent);
 					UpdateStatusStrings("Info: verifying Boot Checksums '" + checksumFile + "'");
-					var success = output;
-
-					success = success & await VerifyMd5ChecksumsFromMd5File(checksumFile, false);
-					output = success;
+					output = output & await VerifyMd5ChecksumsFromMd5File(checksumFile, false);
 				}
 
 				foreach (var checksumFile in RestoreToolChecksumFiles)
@@ -403,10 +400,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 					{
 						UpdateStatusStrings("Info: verifying RestoreTool Checksums '" + checksumFile + "'");
 					}
-					var success = output;
-
-					success = success & await VerifyMd5ChecksumsFromMd5File(checksumFile, false);
-					output = success;
+					output = output & await VerifyMd5ChecksumsFromMd5File(checksumFile, false);
 				}
 
 				ReportProgressPercent(null, 100);
@@ -587,7 +581,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 			bool output = false;
 			Button theButton = (Button)sender;
 
-			object oldContent = theButton.Content; ;
+			object oldContent = theButton.Content;
 			theButton.Content = "Verifying Checksums on USB Drive";
 			TaskInProgress = true;
 
@@ -622,7 +616,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
 			bool output = false;
 			Button theButton = (Button)sender;
 
-			object oldContent = theButton.Content; ;
+			object oldContent = theButton.Content;
 			theButton.Content = "Populating USB Drive";
 
 			TaskInProgress = true;
