@@ -50,13 +50,13 @@ namespace IpcOsRestoreToolCreator.ViewModels
             ValidateTheValidationToken(Clipboard.GetText(), true);
         }
 
-        private void ValidateTheValidationToken(string validationTokenCandiadate, bool prompt)
+        private void ValidateTheValidationToken(string validationTokenCandidate, bool prompt)
         {
-            if (!String.IsNullOrEmpty(validationTokenCandiadate))
+            if (!String.IsNullOrEmpty(validationTokenCandidate))
             {
                 // Serial '-' '-' contract code is split into sections
                 // A '-' is allowed to be searched in the clip board text
-                List<String> sections = validationTokenCandiadate.Split('-').Select(p => p.Trim()).ToList();
+                List<String> sections = validationTokenCandidate.Split('-').Select(p => p.Trim()).ToList();
                 foreach (var section in sections)
                 {
                     try
@@ -87,7 +87,7 @@ namespace IpcOsRestoreToolCreator.ViewModels
             {
                 if (prompt)
                 {
-                    MessageBox.Show("Validation Token is invalid:" + Environment.NewLine + "'" + validationTokenCandiadate + "'.");
+                    MessageBox.Show("Validation Token is invalid:" + Environment.NewLine + "'" + validationTokenCandidate + "'.");
                     IpcInfo = "";
                 }
                 ResetValidationToken();
