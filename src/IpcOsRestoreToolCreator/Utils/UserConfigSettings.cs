@@ -93,7 +93,6 @@ namespace IpcOsRestoreToolCreator.Utils
 
             if (File.Exists(SettingsPath))
             {
-                SettingsPath = SettingsPath;
                 try
                 {
                     var settings = JsonConvert.DeserializeObject<UserConfigSettings>(File.ReadAllText(SettingsPath));
