@@ -22,9 +22,9 @@ namespace MUDLibrary
         public int TotalFileSizeInMB { get; set; }
         public string DisplayText()
         {
-            StringBuilder texto = new StringBuilder();
+            StringBuilder text = new StringBuilder();
 
-            texto.Append("Serial Number: " + SN 
+            text.Append("Serial Number: " + SN 
                                         + "\r\nOrderkey: " + Orderkey 
                                         + "\r\nIPC Type: " + Article_Description 
                                         + "\r\n" + $"OS Type: {OS_Description}" 
@@ -40,17 +40,17 @@ namespace MUDLibrary
                 {
                     if (first == true)
                     {
-                        texto.Append("\r\nFiles: " + file);
+                        text.Append("\r\nFiles: " + file);
                         first = false;
                     }
                     else
                     {
-                        texto.Append(", " + file);
+                        text.Append(", " + file);
                     }
                 }
             }
 
-            return texto.ToString();
+            return text.ToString();
         }
 
         public string ShortDisplayText()

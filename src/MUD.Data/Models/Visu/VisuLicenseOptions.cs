@@ -17,7 +17,7 @@ public class VisuLicenseOptions
 
     public string? Description { get; set; } = null!;
 
-    public bool Active { get; set; } = false!;
+    public bool Active { get; set; }
 
     public string BiosStr { get; set; } = null!;
 
